@@ -450,8 +450,8 @@ public sealed class Plugin : BaseUnityPlugin
         // store has no bool entry for a key.
         var choices = commandChoices.ToDictionary(c => c.Key, c => c.Value.Value);
         return RunPlan.Changes(
-            server: NetworkServer.active,
-            commandArtifactOn: commandOn,
+            isHost: NetworkServer.active,
+            commandOn: commandOn,
             choices,
             current: key => store.TryGet(key, out var value) ? (bool?)value : null);
     }
