@@ -66,7 +66,7 @@ namespace ShareSuiteOptions
         {
             // A plugin that is registered but has no live Instance counts as absent, so callers
             // get null rather than a panel with no assembly.
-            if (!Chainloader.PluginInfos.TryGetValue("com.ExampleAuthor.InLobbyConfig", out PluginInfo info) || info.Instance == null)
+            if (!Chainloader.PluginInfos.TryGetValue(ShareSuiteRows.InLobbyConfigGuid, out PluginInfo info) || info.Instance == null)
             {
                 return null;
             }
