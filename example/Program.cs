@@ -50,14 +50,69 @@ foreach (var panel in ModConfigCatalog.ReadonlyList)
         }
     }
 }
+
+var shareSuite = Chainloader.PluginInfos["com.funkfrog_sipondo.sharesuite"].Instance.Config;
+var withoutCommand = new RoR2.RuleBook();
+var withCommand = new RoR2.RuleBook(RoR2.RoR2Content.Artifacts.commandArtifactDef);
+Console.WriteLine("\n== Lobby: the rule book without the Artifact of Command, then with it");
+RoR2.PreGameController.onPreGameControllerSetRuleBookGlobal?.Invoke(new RoR2.PreGameController(), withoutCommand);
+RoR2.PreGameController.onPreGameControllerSetRuleBookGlobal?.Invoke(new RoR2.PreGameController(), withCommand);
+
+Console.WriteLine($"\n== A run starts with the Artifact of Command and {players} players");
+for (var i = 0; i < players; i++)
+{
+    RoR2.PlayerCharacterMasterController.instances.Add(new RoR2.PlayerCharacterMasterController());
+}
+var run = RoR2.Run.instance = new RoR2.Run();
+RoR2.RunArtifactManager.instance = new RoR2.RunArtifactManager(withCommand);
+RoR2.Run.onRunStartGlobal?.Invoke(run);
+PrintShareSuite();
+
+Console.WriteLine("\n== The first stage starts, a HUD appears, 4 s of frames run");
+RoR2.Stage.onStageStartGlobal?.Invoke(new RoR2.Stage());
+RoR2.UI.HUD.readOnlyInstanceList.Add(new RoR2.UI.HUD());
+RunFrames(4);
+
+Console.WriteLine("\n== The run is destroyed, the players leave, 1 s of frames runs");
+RoR2.Run.instance = null;
+RoR2.RunArtifactManager.instance = null;
+RoR2.Run.onRunDestroyGlobal?.Invoke(run);
+RoR2.UI.HUD.readOnlyInstanceList.Clear();
+RoR2.PlayerCharacterMasterController.instances.Clear();
+RunFrames(1);
+PrintShareSuite();
 return 0;
 
-static void PrintRows(ModPage page)
+void PrintShareSuite()
+{
+    Console.WriteLine("\n== ShareSuite's values in the game");
+    foreach (var key in shareSuite.Keys)
+    {
+        Console.WriteLine($"  [{key.Section}] {key.Key} = {Text(shareSuite[key].BoxedValue)}");
+    }
+    Console.WriteLine("== Rows disabled on the settings page");
+    PrintRows(ModSettingsManager.Pages.Values.First(), disabledOnly: true);
+    Console.WriteLine($"\n== ShareSuite's cfg file\n{File.ReadAllText(shareSuite.ConfigFilePath).TrimEnd()}");
+}
+
+static void RunFrames(float seconds)
+{
+    for (var i = 0; i < seconds / 0.5f; i++)
+    {
+        UnityEngine.MonoBehaviour.RunFrame(0.5f);
+    }
+}
+
+static void PrintRows(ModPage page, bool disabledOnly = false)
 {
     foreach (var option in page.Options)
     {
         var choices = option is ChoiceOption ? $" ({string.Join("/", Enum.GetNames(option.Entry.SettingType))})" : "";
         var disabled = option.Config is CheckBoxConfig { checkIfDisabled: { } check } && check() ? " (disabled)" : "";
+        if (disabledOnly && disabled == "")
+        {
+            continue;
+        }
         Console.WriteLine($"  [{option.Entry.Definition.Section}] {option.Name} = {Text(option.Entry.BoxedValue)}{choices}{disabled}");
     }
 }
