@@ -18,12 +18,10 @@ namespace BepInEx
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = Version;
         }
 
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -31,18 +29,15 @@ namespace BepInEx
     {
         public enum DependencyFlags
         {
-            HardDependency = 1,
-            SoftDependency = 2
+            HardDependency,
+            SoftDependency
         }
 
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
-        {
+        /// <summary>Nothing here refuses a plug-in whose hard dependency is missing.</summary>
+        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) =>
             this.DependencyGUID = DependencyGUID;
-            this.Flags = Flags;
-        }
 
         public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
     }
 
     /// <summary>
