@@ -313,7 +313,7 @@ public sealed class Plugin : BaseUnityPlugin
     }
 
     // A stand-in with ShareSuite's entry's section and key, kept in step both
-    // ways; a tolerance keeps the float round trip from feeding back.
+    // ways; comparing at float precision keeps the round trip from feeding back.
     // The stand-in file is never saved.
     readonly Dictionary<ConfigDefinition, ConfigEntry<float>> decimalStandIns =
         new Dictionary<ConfigDefinition, ConfigEntry<float>>();
@@ -338,7 +338,7 @@ public sealed class Plugin : BaseUnityPlugin
         {
             // Each change sets the other setting, which must settle
             // instead of feeding back.
-            if (Math.Abs(field.Value - setting.Value) > 0.000001)
+            if (field.Value != (float)setting.Value)
             {
                 setting.Value = field.Value;
             }
