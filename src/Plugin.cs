@@ -36,8 +36,8 @@ namespace ShareSuiteOptions;
 /// </summary>
 [BepInPlugin(Guid, Name, Version)]
 [BepInDependency(ShareSuiteGuid, BepInDependency.DependencyFlags.HardDependency)]
-[BepInDependency("com.rune580.riskofoptions", BepInDependency.DependencyFlags.HardDependency)]
-[BepInDependency("com.KingEnderBrine.InLobbyConfig", BepInDependency.DependencyFlags.SoftDependency)]
+[BepInDependency(ShareSuiteRows.RiskOfOptionsGuid, BepInDependency.DependencyFlags.HardDependency)]
+[BepInDependency(ShareSuiteRows.InLobbyConfigGuid, BepInDependency.DependencyFlags.SoftDependency)]
 public sealed class Plugin : BaseUnityPlugin
 {
     public const string Guid = "fennovex.ShareSuiteOptions";
@@ -218,12 +218,12 @@ public sealed class Plugin : BaseUnityPlugin
         pageGuid = ShareSuiteGuid;
         pageName = shareSuiteName;
         var entries = ShareSuiteEntries().Where(e => ShareSuiteRows.OnPage(KeyOf(e), KindOf(e))).ToList();
-        foreach (var entry in entries.Where(e => e.Definition.Section == "Settings"))
+        foreach (var entry in entries.Where(e => e.Definition.Section == ShareSuiteRows.SharingSection))
         {
             AddShareSuiteRow(entry);
         }
         AddCommandRows();
-        foreach (var entry in entries.Where(e => e.Definition.Section != "Settings"))
+        foreach (var entry in entries.Where(e => e.Definition.Section != ShareSuiteRows.SharingSection))
         {
             AddShareSuiteRow(entry);
         }
@@ -325,7 +325,7 @@ public sealed class Plugin : BaseUnityPlugin
             return existing;
         }
         decimalFields ??= new ConfigFile(
-            Path.Combine(Paths.ConfigPath, "fennovex.ShareSuiteOptions.decimal-fields.cfg"), saveOnInit: false)
+            Path.Combine(Paths.ConfigPath, Guid + ".decimal-fields.cfg"), saveOnInit: false)
         { SaveOnConfigSet = false };
         // DefaultValue is a boxed double, so it is unboxed to double before narrowing. Casting the
         // object straight to float would throw InvalidCastException.

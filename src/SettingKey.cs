@@ -84,16 +84,16 @@ namespace ShareSuiteOptions
         /// It sits in the sharing section but lacks the Shared suffix, so IsSharing rejects it;
         /// HasCommandChoice names it separately and CommandLabel shows it as "All of ShareSuite".
         /// </summary>
-        public static readonly SettingKey ModEnabled = new SettingKey("Settings", "ModEnabled");
+        public static readonly SettingKey ModEnabled = new SettingKey(SharingSection, "ModEnabled");
         /// <summary>
         /// It has IsSharing's shape, but HasCommandChoice leaves it out, so money is never a
         /// Command choice, though ChatLines still names it when it is on.
         /// </summary>
-        public static readonly SettingKey Money = new SettingKey("Settings", "MoneyShared");
+        public static readonly SettingKey Money = new SettingKey(SharingSection, "MoneyShared");
         /// <summary>
         /// It sits in the debug section, so OnPage never gives it a row.
         /// </summary>
-        public static readonly SettingKey OverrideMultiplayerCheck = new SettingKey("Debug", "OverrideMultiplayerCheck");
+        public static readonly SettingKey OverrideMultiplayerCheck = new SettingKey(DebugSection, "OverrideMultiplayerCheck");
         public static readonly SettingKey SacrificeFix = new SettingKey("Balance", "SacrificeFixEnabled");
 
         public const string SharingSection = "Settings";
