@@ -38,13 +38,13 @@ namespace ShareSuiteOptions
             changes = changes ?? new Dictionary<SettingKey, bool>();
             // ModEnabled in the plan means the run itself sets ShareSuite, and its value wins over
             // the host's shareSuiteOn.
-            var runOffMode = changes.TryGetValue(ShareSuiteRows.ModEnabled, out var off);
-            var effectiveOnMode = runOffMode ? off : shareSuiteOn;
-            if (!effectiveOnMode)
+            var runSetsShareSuite = changes.TryGetValue(ShareSuiteRows.ModEnabled, out var runShareSuiteOn);
+            var shareSuiteOnThisRun = runSetsShareSuite ? runShareSuiteOn : shareSuiteOn;
+            if (!shareSuiteOnThisRun)
             {
                 // ShareSuite left off by the host's own setting is not Command's doing, so nothing
                 // is said.
-                if (!runOffMode) return null;
+                if (!runSetsShareSuite) return null;
                 announcedOn = true;
                 return "Artifact of Command is on: ShareSuite is off this run, so nothing is shared, money included.";
             }
@@ -56,9 +56,9 @@ namespace ShareSuiteOptions
             var turnedOff = sharingChanges.Where(c => !c.Value).Select(c => c.Key).ToList();
             // After "ShareSuite is on this run, and", the words "this run" would repeat, so they
             // are dropped there.
-            var when = runOffMode ? "" : " this run";
+            var when = runSetsShareSuite ? "" : " this run";
             var sentence = TierChanges(turnedOn, turnedOff, when);
-            if (runOffMode)
+            if (runSetsShareSuite)
             {
                 announcedOn = true;
                 return sentence == null

@@ -105,7 +105,7 @@ namespace ShareSuiteOptions
             // registered at the end of Add.
             IDictionary lists = (IDictionary)entryType.GetProperty("SectionFields").GetValue(entry);
 
-            var needed = new List<LobbyRow>();
+            var leftOut = new List<LobbyRow>();
             foreach (KeyValuePair<string, List<LobbyRow>> section in sections)
             {
                 // Built as a list of InLobbyConfig's IConfigField type, which this code cannot
@@ -118,7 +118,7 @@ namespace ShareSuiteOptions
 
                     if (item == null)
                     {
-                        needed.Add(row);
+                        leftOut.Add(row);
                     }
                     else
                     {
@@ -137,7 +137,7 @@ namespace ShareSuiteOptions
             // The entry is registered even when every row was unsupported and it holds no
             // sections.
             Type(Root + "ModConfigCatalog").GetMethod("Add", BindingFlags.Public | BindingFlags.Static).Invoke(null, new[] { entry });
-            return needed;
+            return leftOut;
         }
 
         /// <summary>

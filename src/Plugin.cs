@@ -356,28 +356,28 @@ public sealed class Plugin : BaseUnityPlugin
         try
         {
             // With no InLobbyConfig panel there is nothing to add to.
-            var lobbySection = LobbyPanel.Find();
-            if (lobbySection == null)
+            var panel = LobbyPanel.Find();
+            if (panel == null)
             {
                 return;
             }
             // ShareSuite's own lobby page, where there is one, already shows
             // its options: the lobby gets only this mod's choices then.
-            var shareSuiteOwnPage = ShareSuiteRows.ShareSuiteHasOwnLobbyPanel(
-                shareSuiteInfo.Dependencies.Select(d => d.DependencyGUID), lobbySection.ListedNames(), shareSuiteName);
+            var shareSuiteOwnPanel = ShareSuiteRows.ShareSuiteHasOwnLobbyPanel(
+                shareSuiteInfo.Dependencies.Select(d => d.DependencyGUID), panel.ListedNames(), shareSuiteName);
             // When ShareSuite has its own lobby page, rows is empty. ShareSuite's sections then
             // get empty lists, and only the Command and chat sections carry rows.
-            var rows = shareSuiteOwnPage ? new List<ConfigEntryBase>() : ShareSuiteEntries().Where(e => ShareSuiteRows.OnPage(KeyOf(e), KindOf(e))).ToList();
+            var rows = shareSuiteOwnPanel ? new List<ConfigEntryBase>() : ShareSuiteEntries().Where(e => ShareSuiteRows.OnPage(KeyOf(e), KindOf(e))).ToList();
             var sections = ShareSuiteRows.SectionOrder(rows.Select(e => e.Definition.Section), CommandSection, ChatSection)
                 .Select(section => new KeyValuePair<string, List<LobbyRow>>(section, LobbyRows(section, rows)))
                 .ToList();
             // Add returns the rows it had no field for. The title is this mod's name or
             // ShareSuite's, matching which rows are shown.
-            foreach (var skipped in lobbySection.Add(shareSuiteOwnPage ? Name : shareSuiteName, sections))
+            foreach (var skipped in panel.Add(shareSuiteOwnPanel ? Name : shareSuiteName, sections))
             {
                 Logger.LogWarning($"Lobby panel: no field for {skipped.Entry.Definition}; left out.");
             }
-            Logger.LogInfo(shareSuiteOwnPage
+            Logger.LogInfo(shareSuiteOwnPanel
                 ? $"Lobby panel: ShareSuite has its own; {commandChoices.Count} Command choices under {Name}."
                 : $"Lobby panel: {rows.Count} ShareSuite settings, {commandChoices.Count} Command choices.");
         }
