@@ -453,7 +453,7 @@ public sealed class Plugin : BaseUnityPlugin
             isHost: NetworkServer.active,
             commandOn: commandOn,
             choices,
-            current: key => store.TryGet(key, out var value) ? (bool?)value : null);
+            current: key => store.TryGet(key, out var value) ? value : null);
     }
 
     void OnRunStart(RoR2.Run started)
@@ -468,8 +468,7 @@ public sealed class Plugin : BaseUnityPlugin
             return;
         }
 
-        var command = IsCommandEnabled();
-        var plan = PlanFor(command);
+        var plan = PlanFor(IsCommandEnabled());
         // run.Start returns the keys it couldn't find in ShareSuite's file, and the run goes ahead
         // without them.
         foreach (var unknown in run.Start(plan, store))
@@ -479,7 +478,7 @@ public sealed class Plugin : BaseUnityPlugin
         if (run.Active)
         {
             Logger.LogInfo("Command run: " + string.Join(", ", plan.Where(c => run.Covers(c.Key)).Select(c =>
-                c.Key.Key + " " + (c.Value ? "on" : "off")).ToArray()) + " for this run.");
+                c.Key.Key + " " + (c.Value ? "on" : "off"))) + " for this run.");
         }
 
         // Set for every host run, Command or not. OnStageStart then posts the line on the run's
